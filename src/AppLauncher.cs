@@ -61,7 +61,7 @@ namespace VeltaTro
 			process = Process.Start(argUnload0, arguments);
 
 			// Wait 2 minutes for Launching.
-			if (!process.WaitForInputIdle(120000))
+			if (Type.GetType("Mono.Runtime") == null && !process.WaitForInputIdle(120000))
 			{
 				process.Kill();
 				throw new Exception("Did not start program " + argUnload0);

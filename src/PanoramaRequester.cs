@@ -507,7 +507,7 @@ namespace VeltaTro
 			timer.Show();
 
 			// wait 2 minutes to display program
-            if (!proc.WaitForInputIdle(120000) )
+            if (Type.GetType("Mono.Runtime") == null && !proc.WaitForInputIdle(120000) )
 			{
 				proc.Kill();
 			}
