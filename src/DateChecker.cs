@@ -34,8 +34,7 @@ namespace VeltaTro
 		private const string datePattern = "MM/DD/YYYY HH:MM:SS";
 
 		/// <summary>
-		/// The state is static and starts null, so every instance shares it and any member that
-		/// reads it throws until it is assigned.
+		/// The state is static, so every instance shares it; each new DateChecker starts it afresh.
 		/// </summary>
 		static DateCheckerData data = null;
 
@@ -44,6 +43,15 @@ namespace VeltaTro
 
 		private System.DateTime oldDate;
 		private System.DateTime futureDate;
+
+		public DateChecker()
+		{
+			data = new DateCheckerData();
+			sixMonths = System.TimeSpan.FromDays(182);
+			deviceThreshold = System.TimeSpan.FromDays(1);
+			oldDate = System.DateTime.MinValue;
+			futureDate = System.DateTime.MaxValue;
+		}
 
 		public string DateInfo
 		{
