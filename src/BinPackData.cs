@@ -12,7 +12,7 @@ namespace VeltaTro
 		/// Both static size tables are sized from this constant, so it must match the number of
 		/// photo sizes they hold.
 		/// </summary>
-		private const int HOW_MANY_SIZES = 26;	// keep this upTo date!!!
+		private const int HOW_MANY_SIZES = 22;	// keep this upTo date!!!
 
 		[field: NonSerialized()] 
 		public static readonly TwoDimUnits[] PhotoSizeSize 
@@ -26,6 +26,39 @@ namespace VeltaTro
 		private string _PlugInName = "BinPacking.1";
 		private OneDimUnits _WhiteBorder;
 		private PhotoCollection _PhotoList = new PhotoCollection();
+
+		static BinPackData()
+		{
+			SetPhotoSize(PhotoSizeEnum.in2p5x3p25, "2.5 x 3.25 in", 2.5f, 3.25f, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.in3x4, "3 x 4 in", 3, 4, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.in3p5x5, "3.5 x 5 in", 3.5f, 5, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.in4x6, "4 x 6 in", 4, 6, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.in5x7, "5 x 7 in", 5, 7, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.in6x8, "6 x 8 in", 6, 8, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.in8x10, "8 x 10 in", 8, 10, UnitEnum.Inches);
+			SetPhotoSize(PhotoSizeEnum.cm6x8, "6 x 8 cm", 6, 8, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm7x10, "7 x 10 cm", 7, 10, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm9x13, "9 x 13 cm", 9, 13, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm10x15, "10 x 15 cm", 10, 15, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm13x18, "13 x 18 cm", 13, 18, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm15x21, "15 x 21 cm", 15, 21, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm18x24, "18 x 24 cm", 18, 24, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.cm20x25, "20 x 25 cm", 20, 25, UnitEnum.Centimeters);
+			SetPhotoSize(PhotoSizeEnum.Card, "Card", 54, 86, UnitEnum.Millimeters);
+			SetPhotoSize(PhotoSizeEnum.ESize, "E", 83, 117, UnitEnum.Millimeters);
+			SetPhotoSize(PhotoSizeEnum.LSize, "L", 89, 127, UnitEnum.Millimeters);
+			SetPhotoSize(PhotoSizeEnum.L2Size, "2L", 127, 178, UnitEnum.Millimeters);
+			SetPhotoSize(PhotoSizeEnum.Mutsugiri, "Mutsugiri", 203, 254, UnitEnum.Millimeters);
+			SetPhotoSize(PhotoSizeEnum.FullPage, "Full page", 8.5f, 11, UnitEnum.Inches);
+			// A custom photo takes its size from PhotoSize.CustomSize.
+			SetPhotoSize(PhotoSizeEnum.Custom, "Custom", 0, 0, UnitEnum.Inches);
+		}
+
+		private static void SetPhotoSize(PhotoSizeEnum size, string name, float width, float height, UnitEnum units)
+		{
+			PhotoSizeName[(int) size] = name;
+			PhotoSizeSize[(int) size] = new TwoDimUnits(width, height, units);
+		}
 
 		public BinPackData()
 		{
@@ -181,13 +214,13 @@ namespace VeltaTro
 			switch (_Units)
 			{
 				case UnitEnum.Inches:
-					w = Convert.ToInt32(_Width * 100.0 + 0.5);
+					w = (int) (_Width * 100.0 + 0.5);
 					break;
 				case UnitEnum.Centimeters:
-					w = Convert.ToInt32(_Width * 100.0 / 2.54 + 0.5);
+					w = (int) (_Width * 100.0 / 2.54 + 0.5);
 					break;
 				case UnitEnum.Millimeters:
-					w = Convert.ToInt32(_Width * 100.0 / 25.4  + 0.5);
+					w = (int) (_Width * 100.0 / 25.4  + 0.5);
 					break;
 				default:
 					break;
