@@ -101,12 +101,11 @@ namespace VeltaTro
 
 		private void AddFileWithThumbnail(string fileName, string screen, string thumbnail)
 		{
-			// Each image gets three ids. For image 3 these are ID3 for the original, ID31 for the
-			// screen copy and ID30 for the thumbnail. With ten or more images they can collide:
-			// image 1's screen id ID11 equals image 11's main id.
+			// Each image gets three ids. For image 3 these are ID3 for the original, ID3_1 for the
+			// screen copy and ID3_0 for the thumbnail.
 			string id = "ID"+(imageNumber++);
-			string idS = id+"1";
-			string idt = id+"0";
+			string idS = id+"_1";
+			string idt = id+"_0";
 			AddToAlbum(id);
 			AddAsset(screen, idS);
 			AddAsset(thumbnail, idt);
