@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
+using System.Xml;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,6 +39,38 @@ namespace VeltaTro.Tests
 			Map += "</fileInfo>";
 		}
 
+		public const string BaseKey = "SOFTWARE\\MellaDor\\DigitalImaging";
+
+		public static void SetValue(RegistryKey hive, string keyName, string name, object value)
+		{
+			RegistryKey key = hive.CreateSubKey(keyName);
+			key.SetValue(name, value);
+			key.Close();
+		}
+
+		/// <summary>
+		/// Deletes a key for a test; Reinstall brings back the stand-ins' own keys.
+		/// </summary>
+		public static void DeleteKey(RegistryKey hive, string keyName)
+		{
+			hive.DeleteSubKeyTree(keyName, false);
+		}
+
+		public static void Reinstall()
+		{
+			StandIn.Program.Install(Dir);
+		}
+
+		/// <summary>
+		/// Loads a job file that the library wrote into the temp folder.
+		/// </summary>
+		public static XmlDocument Job(string name)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(Path.GetTempPath() + name);
+			return doc;
+		}
+
 		/// <summary>
 		/// Writes an executable script under the install folder's bin that exits with the code.
 		/// </summary>
@@ -64,6 +98,19 @@ namespace VeltaTro.Tests
 		public static string ReadLog()
 		{
 			return File.ReadAllText(StandInLog);
+		}
+
+		/// <summary>
+		/// The log once it holds the text, or after ten seconds, for a program that the library
+		/// started without waiting for it.
+		/// </summary>
+		public static string WaitForLog(string text)
+		{
+			for (int i = 0; i < 100 && ReadLog().IndexOf(text) < 0; i++)
+			{
+				Thread.Sleep(100);
+			}
+			return ReadLog();
 		}
 
 		/// <summary>

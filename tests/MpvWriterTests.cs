@@ -11,6 +11,47 @@ namespace VeltaTro.Tests
 		private const string Mpv = "http://ns.osta.org/mpv/1.0/";
 
 		[Fact]
+		public void AManifestListsTheSortedFilesAndTheRememberedPanoramas()
+		{
+			MpvWriter.GetPanoFiles().Clear();
+			string manifest = Path.GetTempPath() + "album.mpv";
+			Assert.False(new MpvWriter().CreateXmlFile(manifest, "Empty", new ArrayList()));
+
+			MpvWriter.RememberFile("/photos/IMG_0-P.jpg");
+			ArrayList files = new ArrayList();
+			files.Add("/photos/IMG_2.JPG");
+			files.Add("/photos/IMG_1.JPG");
+			Assert.True(new MpvWriter().CreateXmlFile(manifest, "Holiday", files));
+			MpvWriter.GetPanoFiles().Clear();
+
+			XmlDocument doc = new XmlDocument();
+			doc.Load(manifest);
+			XmlNamespaceManager names = Names(doc);
+			Assert.Equal("Holiday", doc.SelectSingleNode("file:Manifest/mpvp:Album/nmf:Metadata/dc:Properties/dc:title", names).InnerText);
+			XmlNodeList album = doc.SelectNodes("file:Manifest/mpvp:Album/mpvp:Foreground/mpv:StillRef", names);
+			XmlNodeList stills = doc.SelectNodes("file:Manifest/mpv:AssetList/mpv:Still", names);
+			string[] sorted = new string[] { "/photos/IMG_0-P.jpg", "/photos/IMG_1.JPG", "/photos/IMG_2.JPG" };
+			Assert.Equal(3, stills.Count);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal("ID" + i, ((XmlElement) album[i]).GetAttribute("idRef", Mpv));
+				Assert.Equal("ID" + i, ((XmlElement) stills[i]).GetAttribute("id", Mpv));
+				Assert.Equal(sorted[i], stills[i].SelectSingleNode("mpv:LastURL", names).InnerText);
+			}
+		}
+
+		private static XmlNamespaceManager Names(XmlDocument doc)
+		{
+			XmlNamespaceManager names = new XmlNamespaceManager(doc.NameTable);
+			names.AddNamespace("file", "http://ns.osta.org/manifest/1.0/");
+			names.AddNamespace("mpv", Mpv);
+			names.AddNamespace("mpvp", "http://ns.osta.org/mpv/presentation/1.0/");
+			names.AddNamespace("nmf", "http://ns.osta.org/nmf/1.0/");
+			names.AddNamespace("dc", "http://purl.org/dc/elements/1.1/");
+			return names;
+		}
+
+		[Fact]
 		public void ScreenAndThumbnailStillsHaveTheirOwnIds()
 		{
 			ArrayList files = new ArrayList();
@@ -27,10 +68,7 @@ namespace VeltaTro.Tests
 
 			XmlDocument doc = new XmlDocument();
 			doc.Load(manifest);
-			XmlNamespaceManager names = new XmlNamespaceManager(doc.NameTable);
-			names.AddNamespace("file", "http://ns.osta.org/manifest/1.0/");
-			names.AddNamespace("mpv", Mpv);
-			names.AddNamespace("mpvp", "http://ns.osta.org/mpv/presentation/1.0/");
+			XmlNamespaceManager names = Names(doc);
 			XmlNodeList stills = doc.SelectNodes("file:Manifest/mpv:AssetList/mpv:Still", names);
 			Assert.Equal(36, stills.Count);
 			Hashtable byId = new Hashtable();
