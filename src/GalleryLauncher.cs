@@ -324,9 +324,11 @@ namespace VeltaTro
 						string cameraFile = System.IO.Path.GetFileName(fullPath);
 						HP.Utilities.Log.Append("VeltaTro","inserting Snapfish for VPS:" + cameraFile);
 						// Matching is done on the file name only. A camera file missing from the
-						// map adds null, and the later GetExtension/Substring on it throws outside
-						// this try.
-						snapfishImages.Add(map[cameraFile]);
+						// map is left out.
+						if (map[cameraFile] != null)
+						{
+							snapfishImages.Add(map[cameraFile]);
+						}
 					}
 				}
 			}

@@ -13,7 +13,8 @@ namespace VeltaTro.Tests
 		private const string SharingKey = Installed.BaseKey + "\\InstantShare";
 
 		private static readonly string OrderPrints = "<intents>"
-			+ EServiceTests.File("IMG_3.JPG", EServiceTests.Intent("99", "Prints") + EServiceTests.Intent("1", "Mail")) + "</intents>";
+			+ EServiceTests.File("IMG_3.JPG", EServiceTests.Intent("99", "Prints") + EServiceTests.Intent("1", "Mail"))
+			+ EServiceTests.File("IMG_9.JPG", EServiceTests.Intent("99", "Prints")) + "</intents>";
 
 		private static void AssertFiles(XmlDocument list, string[] files)
 		{
