@@ -9,21 +9,21 @@ namespace VeltaTro
 	public class ImageMapFile
 	{
 		private static StringDictionary map = null;
+		private static string mapXml = null;
 
 		// ImageMap - Retrieve an myphoto file path based on a camera photo file name from
 		//		the map file provided by VPS
 		public static StringDictionary ImageMap(string xmlString)
 		{
-			// This cache is process-wide and never reset, so the xmlString argument is ignored
-			// once a map exists.
-			if (map != null)
+			// This cache is process-wide, and holds the map of the last xmlString that parsed.
+			if (map != null && xmlString == mapXml)
 			{
 				return map;  // already cached this map
 			}
 
 			// Load Xml doc so we can find all it's nodes
 			// Save it into a map of keys. Key is camera photo file name. Value is my photo file path
-			map = new StringDictionary();
+			StringDictionary newMap = new StringDictionary();
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
 			doc.LoadXml (xmlString);
@@ -35,11 +35,13 @@ namespace VeltaTro
 				string pcFilePath = node.SelectSingleNode ("pcpath").InnerText;
 				string camFileName = System.IO.Path.GetFileName(camFilePath);
 				// When file names repeat across camera folders, the first entry wins.
-				if (!map.ContainsKey(camFileName))
+				if (!newMap.ContainsKey(camFileName))
 				{
-					map.Add(camFileName, pcFilePath);
+					newMap.Add(camFileName, pcFilePath);
 				}
 			}
+			map = newMap;
+			mapXml = xmlString;
 
 			//return the map in a StringDictionary
 			return map;

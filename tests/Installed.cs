@@ -11,7 +11,7 @@ using Xunit;
 namespace VeltaTro.Tests
 {
 	/// <summary>
-	/// The stand-in programs installed once into a temp folder, the one map that every test gives
+	/// The stand-in programs installed once into a temp folder, the map that the tests give
 	/// the library, and a helper that dismisses the error boxes that a test reaches.
 	/// </summary>
 	public class Installed

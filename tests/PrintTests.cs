@@ -39,6 +39,11 @@ namespace VeltaTro.Tests
 			Assert.Equal(Path.Combine(Installed.Photos, "IMG_3.JPG"), orders[1]["FilePath"].InnerText);
 			Assert.Equal("3", orders[1]["NumCopies"].InnerText);
 			Assert.Contains("hpqqpawp.exe -unloader " + Path.GetTempPath() + "PrintJob.xml", Installed.ReadLog());
+
+			// A later unload with another map takes its paths from that map.
+			printer.SExecute(Job("STD", "001", "IMG_1.JPG"), Installed.Map.Replace(Installed.Photos, Installed.Dir), "2");
+			Assert.Equal(Path.Combine(Installed.Dir, "IMG_1.JPG"),
+				Installed.Job("PrintJob.xml").SelectSingleNode("PrintOrder/ImageOrder/FilePath").InnerText);
 		}
 
 		[Fact]
