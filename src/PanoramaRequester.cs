@@ -316,8 +316,16 @@ namespace VeltaTro
 			bool usingCommandLine = false;
 			if(!usingCommandLine)
 			{				
-				CreateArcsoftStitchingXml( localPaths);
-				ExecutePanoApp(panXmlFile);
+				string picFile = CreateArcsoftStitchingXml( localPaths);
+				// The output is remembered only when the program stitched it.
+				if (ExecutePanoApp(panXmlFile) == 0)
+				{
+					MpvWriter.RememberFile(picFile);
+				}
+				else
+				{
+					failures = failures + 1;
+				}
 			}
 			else
 			{
@@ -524,7 +532,7 @@ namespace VeltaTro
 
 		// Arcsoft stitching
 		// panorama xml format
-		private void CreateArcsoftStitchingXml(ArrayList photos)
+		private string CreateArcsoftStitchingXml(ArrayList photos)
 		{
 			// load skeleton - we'll fill in the blanks later..
 			doc.LoadXml( xmlArcsoftBase );
@@ -544,10 +552,9 @@ namespace VeltaTro
 			NewNode(node,"selection", xmlSelection);
 			NewNode(node,"layout", string.Format( xmlLayout, photos.Count));
 			NewNode(node,"confirm", xmlConfirm);
-			NewNode(node,"save", string.Format(xmlSave, saveFolder, saveFile));
-			// The output path is recorded before stitching, and the Arcsoft exit code is never
-			// checked.
-			MpvWriter.RememberFile(saveFolder + @"\" + saveFile);
+			// The folder and file names are escaped, so characters such as & in a path stay text.
+			NewNode(node,"save", string.Format(xmlSave, System.Security.SecurityElement.Escape(saveFolder),
+				System.Security.SecurityElement.Escape(saveFile)));
 
 			// add pic images
 			node = doc.SelectSingleNode( "printlist/files" );
@@ -557,13 +564,14 @@ namespace VeltaTro
 			// add all BaseImages into xml string
 			foreach (string file in photosArray)
 			{
-				NewNode( node, "file", file );
+				NewTextNode( node, "file", file );
 			}            
 
 			// write file out
 			XmlTextWriter writer = new XmlTextWriter( panXmlFile, null );
 			doc.Save(writer);
 			writer.Close();
+			return saveFolder + @"\" + saveFile;
 		}
 		
 		/// <summary>

@@ -116,17 +116,27 @@ namespace VeltaTro.Tests
 			{
 				Installed.DeleteKey(Registry.LocalMachine, HpKey);
 				Installed.SetValue(Registry.LocalMachine, ArcSoftKey, "XmlVersion", "2.0");
+				Installed.SetValue(Registry.LocalMachine, ArcSoftKey, "AppName", Installed.Script("stitch1", 1));
+				Assert.Equal(2, Stitch(TwoPanoramas));
+				Assert.Empty(MpvWriter.GetPanoFiles());
+
+				Installed.ClearLog();
 				Installed.SetValue(Registry.LocalMachine, ArcSoftKey, "AppName", Path.Combine(Installed.Bin, "stitcher.exe"));
-				Assert.Equal(0, Stitch(TwoPanoramas));
+				Installed.StartDismissing();
+				int failures = new PanoramaRequester().SExecute(TwoPanoramas, Installed.Map.Replace(Installed.Photos, Photo("R&amp;D")), "1");
+				Installed.StopDismissing();
+				Assert.Equal(0, failures);
 			}
 			finally
 			{
 				Installed.DeleteKey(Registry.LocalMachine, ArcSoftKey);
 				Installed.Reinstall();
 			}
-			XmlNodeList files = Installed.Job("Panorama.XML").SelectNodes("printlist/files/file");
-			Assert.Equal(Photo("IMG_4.JPG"), files[0].InnerText);
-			Assert.Equal(Photo("IMG_3.JPG"), files[1].InnerText);
+			XmlDocument job = Installed.Job("Panorama.XML");
+			Assert.Equal(Photo("R&D"), job.SelectSingleNode("printlist/parameters/save/outputfolder").InnerText);
+			XmlNodeList files = job.SelectNodes("printlist/files/file");
+			Assert.Equal(Photo("R&D/IMG_4.JPG"), files[0].InnerText);
+			Assert.Equal(Photo("R&D/IMG_3.JPG"), files[1].InnerText);
 			Assert.Contains("stitcher.exe " + Path.GetTempPath() + "Panorama.XML", Installed.ReadLog());
 			Assert.Equal(2, MpvWriter.GetPanoFiles().Count);
 			MpvWriter.GetPanoFiles().Clear();
