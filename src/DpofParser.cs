@@ -95,9 +95,9 @@ namespace VeltaTro
 						if (imagesInJob)
 						{
 							returnlist.Add(currentItem);
-							currentItem = new DpofItem();
 							imagesInJob = false;
 						}
+						currentItem = new DpofItem();
 					}
 					if (toke.IndexOf(DPOF_QUANTITY) >= 0) 
 					{
@@ -151,14 +151,10 @@ namespace VeltaTro
 					}
 				}
 			}
-			// Only the last item is left out when it is an index print; items closed by a later
-			// [JOB] are added whether or not they are index prints.
+			// The last item is added like the items closed by a later [JOB], index prints too.
 			if (imagesInJob) 
 			{
-				if (!currentItem.IndexPrint) 
-				{
-					returnlist.Add(currentItem);
-				}
+				returnlist.Add(currentItem);
 			}
 			return returnlist;
 		}
@@ -200,6 +196,8 @@ namespace VeltaTro
 						} catch (FormatException) {
 							currentcopies = 1;
 						}
+						// As in Parse, a quantity below 1 is one copy.
+						if (currentcopies < 1) currentcopies = 1;
 					}
 				} 
 				else if (toke.IndexOf(DPOF_IMAGE) >= 0) 

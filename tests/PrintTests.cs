@@ -47,19 +47,20 @@ namespace VeltaTro.Tests
 		}
 
 		[Fact]
-		public void ParseSkipsTheHeaderBadQuantitiesBadImagesAndAClosingIndexPrint()
+		public void ParseSkipsTheHeaderBadQuantitiesAndBadImagesAndKeepsAClosingIndexPrint()
 		{
 			string dpof = "<IMG SRC = \"../DCIM/100/IMG_0.JPG\">\r\n" + Job("STD", "many", "IMG_1.JPG")
 				+ "[JOB]\r\nPRT QTY = 004\r\n<IMG SRC = ../DCIM/100/IMG_2.JPG>\r\n<IMG SRC = \"../DCIM/100/IMG_3.JPG\">\r\n"
 				+ Job("IDX", "001", "IMG_4.JPG");
 			ArrayList items = new DpofParser(dpof).Parse();
-			Assert.Equal(2, items.Count);
+			Assert.Equal(3, items.Count);
 			DpofItem first = (DpofItem) items[0];
 			Assert.Equal(1, first.Copies);
 			Assert.Equal(new string[] { "../DCIM/100/IMG_1.JPG" }, ToArray(first));
 			DpofItem second = (DpofItem) items[1];
 			Assert.Equal(4, second.Copies);
 			Assert.Equal(new string[] { "../DCIM/100/IMG_3.JPG" }, ToArray(second));
+			Assert.True(((DpofItem) items[2]).IndexPrint);
 		}
 
 		private static string[] ToArray(DpofItem item)
