@@ -140,8 +140,7 @@ namespace VeltaTro
 			XmlElement stillList = AddElement(assetList, "mpv:Still");
 			stillList.SetAttribute("id", strUrlMpv, refId);
 			XmlElement LastUrlElement = AddElement(stillList, "mpv:LastURL");
-			// Setting InnerXml parses the path as markup, so a path containing & or < throws.
-			LastUrlElement.InnerXml = fileName;
+			LastUrlElement.InnerText = fileName;
 			return stillList;
 		}
 
@@ -177,7 +176,7 @@ namespace VeltaTro
 			XmlNode nmfMetaData2 = AddElement(mpvpAlbum, "nmf:Metadata");
 			XmlNode DCProperties = AddElement(nmfMetaData2, "dc:Properties");
 			XmlNode DCTitle = AddElement(DCProperties, "dc:title");
-			DCTitle.InnerXml = title;
+			DCTitle.InnerText = title;
 
 			XmlElement cpvAssetList = AddElement(fileManifest, "mpv:AssetList");
 			XmlElement mpvpFore = AddElement(mpvpAlbum, "mpvp:Foreground");

@@ -19,18 +19,18 @@ namespace VeltaTro.Tests
 
 			MpvWriter.RememberFile("/photos/IMG_0-P.jpg");
 			ArrayList files = new ArrayList();
-			files.Add("/photos/IMG_2.JPG");
+			files.Add("/photos/R&D/IMG_2.JPG");
 			files.Add("/photos/IMG_1.JPG");
-			Assert.True(new MpvWriter().CreateXmlFile(manifest, "Holiday", files));
+			Assert.True(new MpvWriter().CreateXmlFile(manifest, "Holiday & <home>", files));
 			MpvWriter.GetPanoFiles().Clear();
 
 			XmlDocument doc = new XmlDocument();
 			doc.Load(manifest);
 			XmlNamespaceManager names = Names(doc);
-			Assert.Equal("Holiday", doc.SelectSingleNode("file:Manifest/mpvp:Album/nmf:Metadata/dc:Properties/dc:title", names).InnerText);
+			Assert.Equal("Holiday & <home>", doc.SelectSingleNode("file:Manifest/mpvp:Album/nmf:Metadata/dc:Properties/dc:title", names).InnerText);
 			XmlNodeList album = doc.SelectNodes("file:Manifest/mpvp:Album/mpvp:Foreground/mpv:StillRef", names);
 			XmlNodeList stills = doc.SelectNodes("file:Manifest/mpv:AssetList/mpv:Still", names);
-			string[] sorted = new string[] { "/photos/IMG_0-P.jpg", "/photos/IMG_1.JPG", "/photos/IMG_2.JPG" };
+			string[] sorted = new string[] { "/photos/IMG_0-P.jpg", "/photos/IMG_1.JPG", "/photos/R&D/IMG_2.JPG" };
 			Assert.Equal(3, stills.Count);
 			for (int i = 0; i < 3; i++)
 			{
