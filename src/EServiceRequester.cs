@@ -79,7 +79,8 @@ namespace VeltaTro
 
 			public int Count(string intent)
 			{
-				// count number of intents that use the eservice
+				// count number of intents that use the eservice; an empty intent, as on a retry, has none
+				if (intent == "") return 0;
 				if (input == null) input = new XmlDocument();
 				input.XmlResolver = null;
 				input.LoadXml(intent);
@@ -154,9 +155,9 @@ namespace VeltaTro
 					}
 					catch
 					{
-						// A parse failure is only logged. needsExec may already be true with a
-						// partly built output, which is then saved and run.
+						// A parse failure is logged, and a partly built output is not saved or run.
 						Log.Append("VeltaTro", "Unhandled exception while trying to parse intent");
+						needsExec = false;
 					}
 				}
 				else

@@ -56,6 +56,7 @@ namespace VeltaTro.Tests
 		{
 			Installed.ClearLog();
 			new EServiceRequester().SExecute("<intents/>", Installed.Map, "5");
+			new EServiceRequester().SExecute("", Installed.Map, "5");
 			Assert.Equal("", Installed.ReadLog());
 			try
 			{
