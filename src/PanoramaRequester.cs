@@ -162,8 +162,8 @@ namespace VeltaTro
 			try
 			{
 				SetStitchingType();
-				// Must run before the loop because it fills sequences; a null intent returns 0 and
-				// leaves sequences unset, so the foreach then throws.
+				// Must run before the loop because it fills sequences; a null or empty intent
+				// leaves them empty.
 				Count(intent);
 				StringDictionary fileMapping = ImageMapFile.ImageMap(mapInfo);
 				foreach( string panId in sequences)
@@ -204,11 +204,10 @@ namespace VeltaTro
 		/// <returns>number of stitchings</returns>
 		public int Count(string intent)
 		{
-			if (intent == null)
+			sequences = new ArrayList();
+			if (intent == null || intent == "")
 				return 0;
 				
-			sequences = new ArrayList();
-
 			// use an xml doc to go straight to the panoramas
 			XmlDocument intentDoc = new XmlDocument();
 			// Stops the parser from resolving external DTDs or entities while it loads the intent.

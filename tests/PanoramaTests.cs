@@ -57,6 +57,8 @@ namespace VeltaTro.Tests
 			Assert.Equal(new object[] { Installed.Photos + "\\IMG_2-P.jpg", Installed.Photos + "\\IMG_3-P.jpg" },
 				MpvWriter.GetPanoFiles().ToArray());
 			MpvWriter.GetPanoFiles().Clear();
+
+			Assert.Equal(0, Stitch(null));
 		}
 
 		[Fact]
