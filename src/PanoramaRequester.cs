@@ -55,7 +55,7 @@ namespace VeltaTro
 		// generate skeletal xml doc for hp stitching
 		private string xmlHPBase = 
 			@"<?xml version='1.0' encoding='utf-8' ?>" + cr +
-			@"<PanoramaDefinition xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:xsi='http://www.w3.org/2001/XMLSchema' Version='1.0'>" + cr +
+			@"<PanoramaDefinition xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' Version='1.0'>" + cr +
 			@"	<parameters>" + cr +
 			@"	</parameters>" + cr +
 			@"	<files/>" + cr +
@@ -443,6 +443,7 @@ namespace VeltaTro
 
 			if (key != null)
 			{
+				key.Close();
 				StitchType = TStitchingType.STITCH_HP;
 				return;
 			}
@@ -453,6 +454,7 @@ namespace VeltaTro
 
 			if (key != null)
 			{
+				key.Close();
 				StitchType = TStitchingType.STITCH_ARCSOFT;
 				return;
 			}
@@ -492,9 +494,8 @@ namespace VeltaTro
 			Process proc;
 			if (StitchType == TStitchingType.STITCH_HP)
 			{
-				// Searches only the last 15 characters for a backslash; if the executable name is
-				// longer, IndexOf returns -1 and Substring throws.
-				int i = programName.IndexOf(@"\", programName.Length-15, 15);
+				// The working folder is the part before the last backslash.
+				int i = programName.LastIndexOf(@"\");
 				string path = programName.Substring(0,i);
 				ProcessStartInfo ps = new ProcessStartInfo();
 				ps.FileName = programName;
@@ -702,6 +703,7 @@ namespace VeltaTro
 			string xmlVersion = (string)key.GetValue(versionKey);
 			if (xmlVersion==null)
 			{
+				key.Close();
 				ISystem ourSystem = new SystemClass();
 				throw(new Exception(ourSystem.GetLocalString(IDS_PANO_REG_ERR)));
 			}
@@ -716,6 +718,7 @@ namespace VeltaTro
 				double xmlRegVersion = Double.Parse(xmlVersion, myNumberFormatter);
 				if (xmlRegVersion < minVersion)
 				{
+					key.Close();
 					ISystem ourSystem = new SystemClass();
 					throw(new Exception(ourSystem.GetLocalString(IDS_PANO_REG_ERR)));
 				}
@@ -731,6 +734,7 @@ namespace VeltaTro
 				string xmlAppName = xmlAppPath + xmlApp;
 				xmlApp = xmlAppName;
 			}
+			key.Close();
 			if(xmlApp==null)
 			{
 				ISystem ourSystem = new SystemClass();
