@@ -28,6 +28,7 @@ namespace VeltaTro
 					throw new Exception("No key found = " + zRegKey0);
 				}
 				string zFolder0 = (string) RegFolder0.GetValue("InstallFolder");
+				RegFolder0.Close();
 				if (zFolder0 == null)
 				{
 					throw new Exception("No ProgamPath = " + zRegKey0 + "\\ProgramDir");

@@ -32,6 +32,7 @@ namespace VeltaTro
 					return false;
 				}
 				string zFolder0 = (string) RegFolder0.GetValue("InstallFolder");
+				RegFolder0.Close();
 				if (zFolder0 == null)
 				{
 					return false;
@@ -60,6 +61,7 @@ namespace VeltaTro
 						return false;
 					}
 					string s = (string) reg.GetValue("InstantShareRetry");
+					reg.Close();
 					// A missing InstantShareRetry value makes ToLower throw, which the catch below
 					// turns into false.
 					if ("true" == s.ToLower())

@@ -209,6 +209,7 @@ namespace VeltaTro
 				// The cast assumes the value is a string; a value of another type throws and is
 				// reported as false.
 				string ValueStr = (string)SckKey.GetValue(skuKeyName);
+				SckKey.Close();
 				if (ValueStr == null)
 				{
 					HP.Utilities.Log.Append ("VeltaTro", "Gallery launcher - did not find bluestar SKU in the registry");

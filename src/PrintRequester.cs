@@ -26,6 +26,7 @@ namespace VeltaTro
             RegistryKey rkHPP = Registry.LocalMachine.OpenSubKey(path);
             if (rkHPP == null) return false;
             string QueueWatcher = (string)rkHPP.GetValue("ProgramPath");
+            rkHPP.Close();
             if (QueueWatcher == null) return false;
             if (QueueWatcher.Length == 0) return false;
             if (!File.Exists(QueueWatcher)) return false;

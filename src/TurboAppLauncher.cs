@@ -64,7 +64,7 @@ namespace VeltaTro
 
 			string filelist = 
 				"<blade><OpenFileList><fileName>" +
-				FileListName(label) +
+				System.Security.SecurityElement.Escape(FileListName(label)) +
 				"</fileName></OpenFileList></blade>";
 
 			XmlDocument xmldoc = new XmlDocument();
