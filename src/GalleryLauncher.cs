@@ -310,8 +310,7 @@ namespace VeltaTro
 				string mapFile = detailsFile;
 				XmlDocument cameraIntents = new XmlDocument();
 				cameraIntents.XmlResolver = null;
-				// The map is cached the first time it is built, so later calls with different
-				// details reuse the first map.
+				// The map is cached, so later calls with the same details reuse it.
 				StringDictionary map = VeltaTro.ImageMapFile.ImageMap(mapFile);
 				cameraIntents.LoadXml(intentXml);
 				// Panorama intents are skipped. Only intent id "99" is treated as an order for
