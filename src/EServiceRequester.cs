@@ -31,8 +31,9 @@ namespace VeltaTro
 				{
 					return false;
 				}
-				string zFolder0 = (string) RegFolder0.GetValue("InstallFolder");
+				object zValue0 = RegFolder0.GetValue("InstallFolder");
 				RegFolder0.Close();
+				string zFolder0 = (string) zValue0;
 				if (zFolder0 == null)
 				{
 					return false;
@@ -60,8 +61,9 @@ namespace VeltaTro
 						// The key does not exist.
 						return false;
 					}
-					string s = (string) reg.GetValue("InstantShareRetry");
+					object value = reg.GetValue("InstantShareRetry");
 					reg.Close();
+					string s = (string) value;
 					// A missing InstantShareRetry value makes ToLower throw, which the catch below
 					// turns into false.
 					if ("true" == s.ToLower())
