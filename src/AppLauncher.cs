@@ -17,55 +17,55 @@ namespace VeltaTro
 		/// </summary>
 		public static bool LaunchApplication(string applicationName, string appPath, string arguments)
 		{
-			string argUnload0 = appPath;
+			string programPath = appPath;
 
-			if ("" == argUnload0)
+			if ("" == programPath)
 			{
-				string zRegKey0 = "SOFTWARE\\MellaDor\\DigitalImaging";
-				RegistryKey RegFolder0 = Registry.LocalMachine.OpenSubKey(zRegKey0);
-				if (RegFolder0 == null)
+				string baseKey = "SOFTWARE\\MellaDor\\DigitalImaging";
+				RegistryKey key = Registry.LocalMachine.OpenSubKey(baseKey);
+				if (key == null)
 				{
-					throw new Exception("No key found = " + zRegKey0);
+					throw new Exception("No key found = " + baseKey);
 				}
-				string zFolder0 = (string) RegFolder0.GetValue("InstallFolder");
-				RegFolder0.Close();
-				if (zFolder0 == null)
+				string installFolder = (string) key.GetValue("InstallFolder");
+				key.Close();
+				if (installFolder == null)
 				{
-					throw new Exception("No ProgamPath = " + zRegKey0 + "\\ProgramDir");
+					throw new Exception("No ProgamPath = " + baseKey + "\\ProgramDir");
 				}
 				// The registry folder is concatenated directly, so it must end with a path
 				// separator for this path to resolve.
-				argUnload0 = zFolder0 + "Digital Imaging\\bin\\" + applicationName
+				programPath = installFolder + "Digital Imaging\\bin\\" + applicationName
 					+ ".exe";
-				string zUnloadPath = "";
-				if (!File.Exists(argUnload0))
+				string unloadPath = "";
+				if (!File.Exists(programPath))
 				{
 					// try the unload path
-					zUnloadPath = zFolder0 + "Digital Imaging\\unload\\" + applicationName + ".exe";
+					unloadPath = installFolder + "Digital Imaging\\unload\\" + applicationName + ".exe";
 				}
-				// If the bin copy exists, zUnloadPath stays empty, File.Exists returns false for
+				// If the bin copy exists, unloadPath stays empty, File.Exists returns false for
 				// it, and the bin path is kept.
-				if (File.Exists(zUnloadPath))
+				if (File.Exists(unloadPath))
 				{
-					argUnload0 = zUnloadPath;
+					programPath = unloadPath;
 				}
 			}
 
-			if (!File.Exists(argUnload0))
+			if (!File.Exists(programPath))
 			{
-				MessageBox.Show(string.Format(Res.StrAppErr, argUnload0), Res.StrErrTitle);
+				MessageBox.Show(string.Format(Res.StrAppErr, programPath), Res.StrErrTitle);
 				return false;
 			}
 
 			// The process is kept in a static field so RunApplication can wait on it; two
 			// overlapping launches would share it.
-			process = Process.Start(argUnload0, arguments);
+			process = Process.Start(programPath, arguments);
 
 			// Wait 2 minutes for Launching.
 			if (Type.GetType("Mono.Runtime") == null && !process.WaitForInputIdle(120000))
 			{
 				process.Kill();
-				throw new Exception("Did not start program " + argUnload0);
+				throw new Exception("Did not start program " + programPath);
 			}
 			return true;
 		}
@@ -78,8 +78,7 @@ namespace VeltaTro
 			if (LaunchApplication(applicationName, appPath, arguments))
 			{
 				process.WaitForExit();
-				int exitCode = process.ExitCode;
-				return exitCode;
+				return process.ExitCode;
 			}
 			else
 				return 1;

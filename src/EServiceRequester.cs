@@ -25,22 +25,22 @@ namespace VeltaTro
 			/// </summary>
 			public bool Available()  // is Instant Share installed?
 			{
-				string zRegKey0 = "SOFTWARE\\MellaDor\\DigitalImaging";
-				RegistryKey RegFolder0 = Registry.LocalMachine.OpenSubKey(zRegKey0);
-				if (RegFolder0 == null)
+				string baseKey = "SOFTWARE\\MellaDor\\DigitalImaging";
+				RegistryKey key = Registry.LocalMachine.OpenSubKey(baseKey);
+				if (key == null)
 				{
 					return false;
 				}
-				object zValue0 = RegFolder0.GetValue("InstallFolder");
-				RegFolder0.Close();
-				string zFolder0 = (string) zValue0;
-				if (zFolder0 == null)
+				object value = key.GetValue("InstallFolder");
+				key.Close();
+				string installFolder = (string) value;
+				if (installFolder == null)
 				{
 					return false;
 				}
                 
-				string argsdevice = zFolder0 + "Digital Imaging\\bin\\hpqisiex.exe";
-				if (!File.Exists(argsdevice))
+				string programPath = installFolder + "Digital Imaging\\bin\\hpqisiex.exe";
+				if (!File.Exists(programPath))
 				{
 					Log.Append("VeltaTro", "EServuceRequester - hpqisiex.exe not found - no IS");
 					return false;
