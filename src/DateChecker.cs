@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Globalization;
 using System.IO;
 using HP.Utilities;
-using VeltaTro;
 using HPQMETADATALib;
 
 namespace VeltaTro 
@@ -119,12 +118,12 @@ namespace VeltaTro
 
 		public void AdjustPhotoDates()
 		{
-			((DateChecker) this).AdjustAllPhotoDates();
+			AdjustAllPhotoDates();
 		}
 
 		public bool BadDeviceDate(string deviceTime)
 		{
-			return ((DateChecker) this).IsBadDeviceDate(deviceTime);
+			return IsBadDeviceDate(deviceTime);
 		}
 
 		/// <summary>
@@ -135,7 +134,7 @@ namespace VeltaTro
 		{
 			System.TimeSpan suspicious = System.DateTime.Now - date;
 
-			return (bool) (suspicious > sixMonths);
+			return suspicious > sixMonths;
 		}
 
 		private bool IsBadDeviceDate(string deviceTime)
@@ -166,8 +165,8 @@ namespace VeltaTro
 				// to the user's newFirstDate, which keeps their spacing.
 				System.TimeSpan delta = data.newFirstDate - data.firstDate;
 
-				MetadataAccessClass msml = new MetadataAccessClass();
-				if (msml == null)
+				MetadataAccessClass metadata = new MetadataAccessClass();
+				if (metadata == null)
 				{
 					MessageBox.Show("The DLL HpqMtdat.dll is not properly installed on this machine.");
 					return;
@@ -181,7 +180,7 @@ namespace VeltaTro
 				foreach(XmlNode node in doc.DocumentElement.SelectNodes("fileInfo/file"))
 				{
 					string path = node.SelectSingleNode("camerapath").InnerText;
-					path      = map["" + Path.GetFileName(path)];
+					path      = map[Path.GetFileName(path)];
 
 					string modified     = node.SelectSingleNode("modified").InnerText;
 					System.DateTime oldModified = ReadDateTime(modified);
@@ -190,7 +189,7 @@ namespace VeltaTro
 						System.DateTime newModified = oldModified + delta;
 
 						Log.Append("DateChecker", "filename = " + path + "; new date = " + newModified.ToLongDateString());
-						msml.SetDate(path, newModified);
+						metadata.SetDate(path, newModified);
 					}
 				}
 			}
