@@ -285,8 +285,8 @@ namespace VeltaTro
 			XmlNode layout = intentDoc.SelectSingleNode(xPath);
 			// Throws a NullReferenceException if no layout exists for this panid or if the type or
 			// width attribute is missing; Execute catches it.
-			string xmlPanType = ((XmlAttribute)layout.Attributes["type"]).Value;
-			int width = Convert.ToInt32(((XmlAttribute)layout.Attributes["width"]).Value);
+			string xmlPanType = layout.Attributes["type"].Value;
+			int width = Convert.ToInt32(layout.Attributes["width"].Value);
 
 			// for each pic image, build an image path 
 			for(int i=0;i<width;i++)
@@ -305,7 +305,7 @@ namespace VeltaTro
 					failures = failures + 1;
 					return;
 				}
-				string dataAttribute = ((XmlAttribute)n.Attributes["path"]).Value;
+				string dataAttribute = n.Attributes["path"].Value;
 				// The intent holds a source path, and only its file name is used as the key into
 				// the transfer map; an unmapped name adds null.
 				localPaths.Add(fileMapping[Path.GetFileName(dataAttribute)]);  
@@ -345,9 +345,9 @@ namespace VeltaTro
 			// find number of images
 			string xPath = "/intents/file/intent/panorama[panid='"+panId+"']/layout";
 			XmlNode layout = intentDoc.SelectSingleNode(xPath);
-			string xmlPanType = ((XmlAttribute)layout.Attributes["type"]).Value;
-			int width = Convert.ToInt32(((XmlAttribute)layout.Attributes["width"]).Value);
-			int height = Convert.ToInt32(((XmlAttribute)layout.Attributes["height"]).Value);
+			string xmlPanType = layout.Attributes["type"].Value;
+			int width = Convert.ToInt32(layout.Attributes["width"].Value);
+			int height = Convert.ToInt32(layout.Attributes["height"].Value);
 			
 			// for each pic image, build an image path 
 			intentDoc.LoadXml(intent);
@@ -377,7 +377,7 @@ namespace VeltaTro
 					failures = failures + 1;
 					return;
 				}
-				string dataAttribute = ((XmlAttribute)n.Attributes["path"]).Value;
+				string dataAttribute = n.Attributes["path"].Value;
 				localPaths.Add(fileMapping[Path.GetFileName(dataAttribute)]);  
 			}
 
@@ -404,18 +404,18 @@ namespace VeltaTro
 			else
 			{
 				System.Diagnostics.Trace.WriteLine("Image Transfer: Panorama Stitch returned code " + 
-					Convert.ToString(rc) + " on panorama #" + Convert.ToString(panId));
-				if ((int)2 == rc)	// no input images 
+					Convert.ToString(rc) + " on panorama #" + panId);
+				if (2 == rc)	// no input images 
 				{
 					failures = failures + 1;
 				}
-				else if ((int)11 == rc)	// user cancelled
+				else if (11 == rc)	// user cancelled
 				{
 					// Unwinds out of the loop in Execute, so the panoramas still waiting are
 					// skipped.
 					throw(new Exception("CANCEL_ALL"));
 				}
-				else if ((int)10 == rc)	// cancel from PSA
+				else if (10 == rc)	// cancel from PSA
 				{
 					// partial stitch
 					MpvWriter.RememberFile(picFile);
@@ -437,9 +437,8 @@ namespace VeltaTro
 		private void SetStitchingType()
 		{
 			// check HP first
-			RegistryKey key = null;
 			// HP stitching is checked first, so it is chosen when both programs are registered.
-			key = Registry.LocalMachine.OpenSubKey(HpBaseKey);
+			RegistryKey key = Registry.LocalMachine.OpenSubKey(HpBaseKey);
 
 			if (key != null)
 			{
@@ -690,8 +689,7 @@ namespace VeltaTro
 				throw(new Exception(ourSystem.GetLocalString(IDS_NO_STITCHING_SW)));
 			}
 
-			RegistryKey key = null;
-			key = Registry.LocalMachine.OpenSubKey(baseKey);
+			RegistryKey key = Registry.LocalMachine.OpenSubKey(baseKey);
 
 			if(key == null)
 			{
@@ -731,8 +729,7 @@ namespace VeltaTro
 				string xmlAppPath = (string) key.GetValue("AppFolder");
 				// The HP entry keeps its folder and executable name as separate values, so
 				// AppFolder must end with a separator.
-				string xmlAppName = xmlAppPath + xmlApp;
-				xmlApp = xmlAppName;
+				xmlApp = xmlAppPath + xmlApp;
 			}
 			key.Close();
 			if(xmlApp==null)
