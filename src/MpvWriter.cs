@@ -32,13 +32,13 @@ namespace VeltaTro
 		{
 			// imageNumber is not reset, so a second manifest from the same instance keeps
 			// numbering ids upward.
-			d = new System.Xml.XmlDocument();
+			doc = new System.Xml.XmlDocument();
 			PopulateNameTable();
 			AddMpvCoreXml(title);
 
 			// Just add in the files
-			albumList = (System.Xml.XmlElement)d.SelectSingleNode(xpathAlbum, nameMgr);
-			assetList = (System.Xml.XmlElement)d.SelectSingleNode(xpathAssets, nameMgr);
+			albumList = (System.Xml.XmlElement)doc.SelectSingleNode(xpathAlbum, nameMgr);
+			assetList = (System.Xml.XmlElement)doc.SelectSingleNode(xpathAssets, nameMgr);
 
 			// Add any files we have been asked to put in the pano
 			foreach (string fn in additionalFiles.ToArray())
@@ -62,7 +62,7 @@ namespace VeltaTro
 
 			// save it
 			XmlTextWriter xtw = new XmlTextWriter(fileName,null);
-			d.Save(xtw);
+			doc.Save(xtw);
 			xtw.Close();
 			return true;
 		}
@@ -78,13 +78,13 @@ namespace VeltaTro
 				return false;
 			}
 
-			d = new System.Xml.XmlDocument();
+			doc = new System.Xml.XmlDocument();
 			PopulateNameTable();
 			AddMpvCoreXml(title);
 
 			// Just add in the files
-			albumList = (System.Xml.XmlElement)d.SelectSingleNode(xpathAlbum, nameMgr);
-			assetList = (System.Xml.XmlElement)d.SelectSingleNode(xpathAssets, nameMgr);
+			albumList = (System.Xml.XmlElement)doc.SelectSingleNode(xpathAlbum, nameMgr);
+			assetList = (System.Xml.XmlElement)doc.SelectSingleNode(xpathAssets, nameMgr);
 			int i=0;
 			foreach(string f in files.ToArray())
 			{
@@ -94,7 +94,7 @@ namespace VeltaTro
 
 			// save it
 			XmlTextWriter xtw = new XmlTextWriter(fileName,null);
-			d.Save(xtw);
+			doc.Save(xtw);
 			xtw.Close();
 			return true;
 		}
@@ -131,22 +131,22 @@ namespace VeltaTro
 
 		private void AddToAlbum(string refId)
 		{
-			XmlElement ally = AddElement(albumList, "mpv:StillRef");
-			ally.SetAttribute("idRef", strUrlMpv, refId);
+			XmlElement stillRef = AddElement(albumList, "mpv:StillRef");
+			stillRef.SetAttribute("idRef", strUrlMpv, refId);
 		}
 
 		private XmlElement AddAsset(string fileName, string refId)
 		{
-			XmlElement stillList = AddElement(assetList, "mpv:Still");
-			stillList.SetAttribute("id", strUrlMpv, refId);
-			XmlElement LastUrlElement = AddElement(stillList, "mpv:LastURL");
-			LastUrlElement.InnerText = fileName;
-			return stillList;
+			XmlElement still = AddElement(assetList, "mpv:Still");
+			still.SetAttribute("id", strUrlMpv, refId);
+			XmlElement lastUrlElement = AddElement(still, "mpv:LastURL");
+			lastUrlElement.InnerText = fileName;
+			return still;
 		}
 
 		private void PopulateNameTable()
 		{
-			nameMgr = new XmlNamespaceManager(d.NameTable);
+			nameMgr = new XmlNamespaceManager(doc.NameTable);
 			nameMgr.AddNamespace("file", nameSpaceUri("file"));
 			nameMgr.AddNamespace("mpv", nameSpaceUri("mpv"));
 			nameMgr.AddNamespace("mpvp", nameSpaceUri("mpvp"));
@@ -161,7 +161,7 @@ namespace VeltaTro
 		/// </summary>
 		private void AddMpvCoreXml(string title)
 		{
-			XmlNode fileManifest = AddElement(d, "file:Manifest");
+			XmlNode fileManifest = AddElement(doc, "file:Manifest");
 			XmlNode nmfMetaData = AddElement(fileManifest, "nmf:Metadata");
 			XmlNode fileProperties = AddElement(nmfMetaData, "file:ManifestProperties");
 			XmlNode fileProfiles = AddElement(fileProperties, "file:ProfileBag");
@@ -178,8 +178,8 @@ namespace VeltaTro
 			XmlNode DCTitle = AddElement(DCProperties, "dc:title");
 			DCTitle.InnerText = title;
 
-			XmlElement cpvAssetList = AddElement(fileManifest, "mpv:AssetList");
-			XmlElement mpvpFore = AddElement(mpvpAlbum, "mpvp:Foreground");
+			AddElement(fileManifest, "mpv:AssetList");
+			AddElement(mpvpAlbum, "mpvp:Foreground");
 		}
 		
 
@@ -190,7 +190,7 @@ namespace VeltaTro
 			string nameSpace = elementName.Substring(0, elementName.IndexOf(":"));
 			string objectName = elementName.Substring(elementName.IndexOf(":") + 1);
 
-			XmlElement element = d.CreateElement(nameSpace, objectName, nameSpaceUri(nameSpace));
+			XmlElement element = doc.CreateElement(nameSpace, objectName, nameSpaceUri(nameSpace));
 			parent.AppendChild(element);
 
 			return element;
@@ -236,7 +236,7 @@ namespace VeltaTro
 
 		// create an XmlDocument class
 		private int imageNumber = 0;
-		private System.Xml.XmlDocument d;
+		private System.Xml.XmlDocument doc;
 		private System.Xml.XmlElement assetList;
 		private System.Xml.XmlElement albumList;
 		private System.Xml.XmlNamespaceManager nameMgr;
