@@ -77,11 +77,11 @@ namespace VeltaTro
 
 			while (reader.Peek() > -1) 
 			{
-				string toke = reader.ReadLine();			// toke is the current line
+				string line = reader.ReadLine();
 
 				if (!dpofStarted)
 				{
-					if (toke.IndexOf(DPOF_JOB) >= 0) 
+					if (line.IndexOf(DPOF_JOB) >= 0) 
 					{
 						dpofStarted = true;
 					} 
@@ -89,7 +89,7 @@ namespace VeltaTro
 				} 
 				else 
 				{
-					if (toke.IndexOf(DPOF_JOB) >= 0) 
+					if (line.IndexOf(DPOF_JOB) >= 0) 
 					{
 						dpofStarted = true;
 						if (imagesInJob)
@@ -99,9 +99,9 @@ namespace VeltaTro
 						}
 						currentItem = new DpofItem();
 					}
-					if (toke.IndexOf(DPOF_QUANTITY) >= 0) 
+					if (line.IndexOf(DPOF_QUANTITY) >= 0) 
 					{
-						string[] id_value = toke.Split(new char[] {'='});
+						string[] id_value = line.Split(new char[] {'='});
 						if (id_value.GetLength(0) == 2) 
 						{
 							try {
@@ -116,14 +116,14 @@ namespace VeltaTro
 						// line never changes the result.
 						if (currentItem.Copies == 0) currentItem.Copies = 1;
 					}			
-					if (toke.IndexOf(DPOF_TYPE) >= 0) 
+					if (line.IndexOf(DPOF_TYPE) >= 0) 
 					{
-						string[] id_value = toke.Split(new char[] {'='});
+						string[] id_value = line.Split(new char[] {'='});
 						if (id_value.GetLength(0) == 2)
 						{
-							string zValue = id_value[1].Trim();
+							string printType = id_value[1].Trim();
 							
-							if (zValue.CompareTo("IDX") == 0)
+							if (printType.CompareTo("IDX") == 0)
 							{
 								currentItem.IndexPrint = true;
 							}
@@ -133,9 +133,9 @@ namespace VeltaTro
 							}
 						}
 					}
-					if (toke.IndexOf(DPOF_IMAGE) >= 0) 
+					if (line.IndexOf(DPOF_IMAGE) >= 0) 
 					{
-						string[] id_value = toke.Split(new char[] {'='});
+						string[] id_value = line.Split(new char[] {'='});
 						if (id_value.GetLength(0) == 2) 
 						{
 							string imagefile = id_value[1].Trim();
@@ -180,14 +180,14 @@ namespace VeltaTro
 			int currentcopies = 1;
 			while (reader.Peek() > -1) 
 			{
-				string toke = reader.ReadLine();
-				if (toke.IndexOf(DPOF_JOB) >= 0) 
+				string line = reader.ReadLine();
+				if (line.IndexOf(DPOF_JOB) >= 0) 
 				{
 					currentcopies = 1;
 				} 
-				else if (toke.IndexOf(DPOF_QUANTITY) >= 0) 
+				else if (line.IndexOf(DPOF_QUANTITY) >= 0) 
 				{
-					string[] id_value = toke.Split(new char[] {'='});
+					string[] id_value = line.Split(new char[] {'='});
 					if (id_value.GetLength(0) == 2) {
 						try {
 							// This value is not trimmed, unlike in DpofLineIterator; Int32.Parse
@@ -200,7 +200,7 @@ namespace VeltaTro
 						if (currentcopies < 1) currentcopies = 1;
 					}
 				} 
-				else if (toke.IndexOf(DPOF_IMAGE) >= 0) 
+				else if (line.IndexOf(DPOF_IMAGE) >= 0) 
 				{
 					returncount += currentcopies;
 				}
