@@ -156,13 +156,11 @@ namespace VeltaTro
 			try
 			{
 				// See if snapfish is available in this region
-				HP.InstantShare.InstantShareServerAPI instantshareApi;
-				instantshareApi = HP.InstantShare.InstantShareServerAPI.Instance();
+				HP.InstantShare.InstantShareServerAPI instantshareApi = HP.InstantShare.InstantShareServerAPI.Instance();
 				// This is the Instant Share service type id used to look up Snapfish. A null class
 				// info means Snapfish is not offered.
 				int SERVICE_TYPEID_SNAPFISH_C4_DB = 30;
-				HP.InstantShare.ServiceClassInfo service;
-				service = instantshareApi.GetServiceClassInfo(SERVICE_TYPEID_SNAPFISH_C4_DB);
+				HP.InstantShare.ServiceClassInfo service = instantshareApi.GetServiceClassInfo(SERVICE_TYPEID_SNAPFISH_C4_DB);
 				if (service != null)
 				{
 					HP.Utilities.Log.Append ("VeltaTro", "Instant Share says Snapfish is available");
@@ -200,17 +198,16 @@ namespace VeltaTro
 
 			try
 			{
-				Microsoft.Win32.RegistryKey SckKey;
-				SckKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
-				if (SckKey == null)
+				Microsoft.Win32.RegistryKey skuKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
+				if (skuKey == null)
 				{
 					return false;
 				}
 				// The cast assumes the value is a string; a value of another type throws and is
 				// reported as false.
-				string ValueStr = (string)SckKey.GetValue(skuKeyName);
-				SckKey.Close();
-				if (ValueStr == null)
+				string skuValue = (string)skuKey.GetValue(skuKeyName);
+				skuKey.Close();
+				if (skuValue == null)
 				{
 					HP.Utilities.Log.Append ("VeltaTro", "Gallery launcher - did not find bluestar SKU in the registry");
 					return false;
@@ -307,11 +304,10 @@ namespace VeltaTro
 			try
 			{
 				// Find List of snapfish intents from camera file
-				string mapFile = detailsFile;
 				XmlDocument cameraIntents = new XmlDocument();
 				cameraIntents.XmlResolver = null;
 				// The map is cached, so later calls with the same details reuse it.
-				StringDictionary map = VeltaTro.ImageMapFile.ImageMap(mapFile);
+				StringDictionary map = VeltaTro.ImageMapFile.ImageMap(detailsFile);
 				cameraIntents.LoadXml(intentXml);
 				// Panorama intents are skipped. Only intent id "99" is treated as an order for
 				// prints.
