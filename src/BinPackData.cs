@@ -122,9 +122,7 @@ namespace VeltaTro
 
 		public override string ToString()
 		{
-			string data = null;
-
-			data = string.Format("Version: {0}\r\nOriginator: {1}\r\nPlugInName: {2}",
+			string data = string.Format("Version: {0}\r\nOriginator: {1}\r\nPlugInName: {2}",
 				Version.ToString(),
 				Originator.ToString(),
 				HpLayoutPlugInName.ToString());

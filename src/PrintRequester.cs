@@ -68,10 +68,9 @@ namespace VeltaTro
 			if (liDpofs.Count > 0)
 			{
 				// get the path to the print job file
-				string strPrintJobFile;
 				// The name is fixed, so each run overwrites the previous job file in the temp
 				// folder.
-				strPrintJobFile = Path.GetTempPath() + @"PrintJob.xml";
+				string strPrintJobFile = Path.GetTempPath() + @"PrintJob.xml";
 				Log.Append("VeltaTro", "PrintRequester - will be using file " + strPrintJobFile);
 
 				// write the print job file
@@ -92,7 +91,7 @@ namespace VeltaTro
 				string strParms = "-unloader \"" + strPrintJobFile + @"""";
 				// The path is quoted so a temp folder containing spaces reaches the application as
 				// one argument.
-				int retcode = AppLauncher.RunApplication(@"hpqqpawp", @"", strParms);
+				AppLauncher.RunApplication(@"hpqqpawp", @"", strParms);
 			}
 		}
 
@@ -174,10 +173,7 @@ namespace VeltaTro
 			int lastChar = Math.Max(lastSlash, lastBackslash);
 
 			// crop off the leading part
-			string ret = arg;
-			ret = ret.Substring(lastChar + 1);
-
-			return ret;
+			return arg.Substring(lastChar + 1);
 		}
 	}
 }
